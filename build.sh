@@ -13,6 +13,12 @@ if [ -n "$missing" ]; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing
 fi
 
+# The stand-ins in stubs/: native libraries that Mono finds on LD_LIBRARY_PATH, and wpeutil on PATH.
+for stub in WMIACPI kernel32; do
+    gcc -shared -fPIC -O2 -o "stubs/lib$stub.so" "stubs/$stub.c"
+done
+export LD_LIBRARY_PATH="$PWD/stubs${LD_LIBRARY_PATH:+:$LD_LIBRARY_PATH}" PATH="$PWD/stubs:$PATH"
+
 case "${1:-}" in
 test)
     dotnet build tests -c Release

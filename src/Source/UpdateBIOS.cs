@@ -21,6 +21,14 @@ namespace CyvoNix.Source
         private Reference.WMIAPI wmi;
         private Header.GlobalVar gVar;
         public unsafe byte* payloadg { get; set; }
+
+        public unsafe UpdateBIOS(Header.GlobalVar gVar)
+        {
+            this.gVar   = gVar;
+            wmi         = gVar.wmi;
+            ArgStruct   = (Reference.WMIAPI.WMIACPI_ARG_Struct*)Marshal.AllocHGlobal(256).ToPointer();
+        }
+
         public void wpeutil(String commend)
         {
             ProcessStartInfo psi = new ProcessStartInfo("wpeutil", commend);

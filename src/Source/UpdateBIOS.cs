@@ -35,7 +35,8 @@ namespace CyvoNix.Source
             psi.RedirectStandardOutput = true;
             psi.UseShellExecute = false;
 
-            Process.Start(psi);
+            using (Process process = Process.Start(psi))
+                process.StandardOutput.ReadToEnd();
         }
 
         private String needlessSymbolHandler(String str)

@@ -44,9 +44,9 @@ namespace CyvoNix.Header
         public String imgVersion;
         public String imgDate;
         public String imgName;
-        public uint Image_BIOSInfo_Linear_Start;
-        public uint Image_BIOSInfo_Linear_End;
-        public uint Image_MyBB_Linear_End;
+        public ulong Image_BIOSInfo_Linear_Start;
+        public ulong Image_BIOSInfo_Linear_End;
+        public ulong Image_MyBB_Linear_End;
 
         public RichTextBox dbBox = new RichTextBox();
         public RichTextBox imgBox = new RichTextBox();

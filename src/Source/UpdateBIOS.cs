@@ -291,8 +291,8 @@ namespace CyvoNix.Source
                 }
             }
 
-            gVar.Image_BIOSInfo_Linear_Start = (uint)LinearAddr;
-            gVar.Image_BIOSInfo_Linear_End = (uint)LinearAddr + gVar.ImgBiosInfo.BIOSCoreRevOffset + (i + 1);
+            gVar.Image_BIOSInfo_Linear_Start = (ulong)LinearAddr;
+            gVar.Image_BIOSInfo_Linear_End = (ulong)LinearAddr + gVar.ImgBiosInfo.BIOSCoreRevOffset + (i + 1);
 
             if (((*gVar.ImgMyBB).BB_BaseMyBBRev & 0xFF) == 0x03)
             {
@@ -377,7 +377,7 @@ namespace CyvoNix.Source
             }
 
             gVar.imgName = fileImg;
-            gVar.Image_MyBB_Linear_End = (uint)(tmpMyNameBuf + (j + 1));
+            gVar.Image_MyBB_Linear_End = (ulong)(tmpMyNameBuf + (j + 1));
 
             if (((*gVar.ImgMyBB).BB_BaseMyBBRev & 0xFF) == 0x03)
             {

@@ -15,14 +15,14 @@ public class SleepAndWinPETests
         var update = new UpdateBIOS(new GlobalVar());
 
         update.PreventSleep(true);
-        Assert.Equal(ExecutionFlag.System | ExecutionFlag.Display | ExecutionFlag.Continus, Win32API.SetThreadExecutionState(ExecutionFlag.Continus));
+        Assert.Equal(ExecutionFlag.System | ExecutionFlag.Display | ExecutionFlag.Continuous, Win32API.SetThreadExecutionState(ExecutionFlag.Continuous));
 
         update.PreventSleep(false);
         update.ResetSleepTimer(true);
-        Assert.Equal(ExecutionFlag.System | ExecutionFlag.Continus, Win32API.SetThreadExecutionState(ExecutionFlag.System | ExecutionFlag.Continus));
+        Assert.Equal(ExecutionFlag.System | ExecutionFlag.Continuous, Win32API.SetThreadExecutionState(ExecutionFlag.System | ExecutionFlag.Continuous));
 
-        update.ResotreSleep();
-        Assert.Equal(ExecutionFlag.Continus, Win32API.SetThreadExecutionState(ExecutionFlag.Continus));
+        update.RestoreSleep();
+        Assert.Equal(ExecutionFlag.Continuous, Win32API.SetThreadExecutionState(ExecutionFlag.Continuous));
     }
 
     [Fact]
@@ -32,7 +32,7 @@ public class SleepAndWinPETests
         update.PreventSleep(true);
 
         Assert.Equal(1, UpdateBIOSTests.CloseMessageBoxes(() => update.aflashExit("Flash failed")));
-        Assert.Equal(ExecutionFlag.Continus, Win32API.SetThreadExecutionState(ExecutionFlag.Continus));
+        Assert.Equal(ExecutionFlag.Continuous, Win32API.SetThreadExecutionState(ExecutionFlag.Continuous));
     }
 
     [Fact]

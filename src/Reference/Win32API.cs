@@ -16,7 +16,7 @@ namespace CyvoNix.Reference
         {
             System      = 0x00000001,   // ES_SYSTEM_REQUIRED
             Display     = 0x00000002,   // ES_DISPLAY_REQUIRED
-            Continus    = 0x80000000    // ES_CONTINUOUS
+            Continuous  = 0x80000000    // ES_CONTINUOUS
         }
 
         /// <summary>

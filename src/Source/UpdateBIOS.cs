@@ -29,9 +29,9 @@ namespace CyvoNix.Source
             ArgStruct   = (Reference.WMIAPI.WMIACPI_ARG_Struct*)Marshal.AllocHGlobal(256).ToPointer();
         }
 
-        public void wpeutil(String commend)
+        public void wpeutil(String command)
         {
-            ProcessStartInfo psi = new ProcessStartInfo("wpeutil", commend);
+            ProcessStartInfo psi = new ProcessStartInfo("wpeutil", command);
             psi.RedirectStandardOutput = true;
             psi.UseShellExecute = false;
 
@@ -600,12 +600,12 @@ namespace CyvoNix.Source
         {
             if (gVar.rootPassWord)
             {
-                ResotreSleep();
+                RestoreSleep();
                 MessageBox.Show(str);
                 return;
             }
 
-            ResotreSleep();
+            RestoreSleep();
             MessageBox.Show(str);
 
             Environment.Exit(Environment.ExitCode);
@@ -616,17 +616,17 @@ namespace CyvoNix.Source
         {
             if (includeDisplay)
             {
-                Reference.Win32API.SetThreadExecutionState(Reference.Win32API.ExecutionFlag.System | Reference.Win32API.ExecutionFlag.Display | Reference.Win32API.ExecutionFlag.Continus);
+                Reference.Win32API.SetThreadExecutionState(Reference.Win32API.ExecutionFlag.System | Reference.Win32API.ExecutionFlag.Display | Reference.Win32API.ExecutionFlag.Continuous);
             }
             else
             {
-                Reference.Win32API.SetThreadExecutionState(Reference.Win32API.ExecutionFlag.System | Reference.Win32API.ExecutionFlag.Continus);
+                Reference.Win32API.SetThreadExecutionState(Reference.Win32API.ExecutionFlag.System | Reference.Win32API.ExecutionFlag.Continuous);
             }
         }
 
-        public void ResotreSleep()
+        public void RestoreSleep()
         {
-            Reference.Win32API.SetThreadExecutionState(Reference.Win32API.ExecutionFlag.Continus);
+            Reference.Win32API.SetThreadExecutionState(Reference.Win32API.ExecutionFlag.Continuous);
         }
 
         public void ResetSleepTimer(bool includeDisplay = false)

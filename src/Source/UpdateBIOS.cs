@@ -299,8 +299,8 @@ namespace CyvoNix.Source
                 gVar.dbBoxTextShow("BB_BaseMyBBRev 0x03 comming !", "");
                 for (i = 0; i < 1000; ++i)
                 {
-                    UInt16 tmpstr = *(UInt16*)((byte*)gVar.Image_BIOSInfo_Linear_End + i);
-                    if (tmpstr == (0x55AA))
+                    UInt16 marker = *(UInt16*)((byte*)gVar.Image_BIOSInfo_Linear_End + i);
+                    if (marker == (0x55AA))
                     {
                         break;
                     }
@@ -316,8 +316,8 @@ namespace CyvoNix.Source
                 gVar.dbBoxTextShow("BB_BaseMyBBRev 0x03 comming !", "");
                 fixed (byte* tmpBIStructurePtr = gVar.BIStructure)
                 {
-                    byte* BI_CChacreIndex   = (byte*)(tmpBIStructurePtr + 5);
-                    *((uint*)BI_CChacreIndex) = this.CalculateCheckSum(gVar.biosImgData, (uint)gVar.biosImgData.Length);
+                    uint* BIOSCheckSum      = (uint*)(tmpBIStructurePtr + 5);
+                    *BIOSCheckSum = this.CalculateCheckSum(gVar.biosImgData, (uint)gVar.biosImgData.Length);
                 }
             }
             #endregion
@@ -384,8 +384,8 @@ namespace CyvoNix.Source
                 gVar.imgBoxTextShow("BB_BaseMyBBRev 0x03 comming !", "");
                 for (j = 0; j < 1000; ++j)
                 {
-                    UInt16 tmpstr = *(UInt16*)((byte*)gVar.Image_MyBB_Linear_End + j);
-                    if (tmpstr == (0x55AA))
+                    UInt16 marker = *(UInt16*)((byte*)gVar.Image_MyBB_Linear_End + j);
+                    if (marker == (0x55AA))
                     {
                         break;
                     }
@@ -442,11 +442,11 @@ namespace CyvoNix.Source
         {
             UInt32 romSize      = (uint)gVar.biosImgData.Length;
             byte[] romstream    = gVar.biosImgData;
-            int mybb2           = 0;
+            int myBBFound       = 0;
             int i;
             int myBB_Offset     = 0;
-            int numEDAB;
-            int allEDACSum      = 0;
+            int numEDABOffset;
+            int allEDABSum      = 0;
 
             for (i = 0; i < (romstream.Length / 4); i++)
             {
@@ -454,39 +454,39 @@ namespace CyvoNix.Source
 
                 if (str.Contains("MyBB"))
                 {
-                    mybb2 = 1;
+                    myBBFound = 1;
                     break;
                 }
             }
 
-            if (mybb2 == 0)
+            if (myBBFound == 0)
             {
                 aflashExit("ROM File no MyBB sing.!!");
                 return 0;
             }
             myBB_Offset     = i * 4;
-            numEDAB         = myBB_Offset + 24;
-            int myNum       = BitConverter.ToInt32(romstream, numEDAB);
+            numEDABOffset   = myBB_Offset + 24;
+            int numEDAB     = BitConverter.ToInt32(romstream, numEDABOffset);
 
-            if (myNum == 0)
+            if (numEDAB == 0)
             {
                 aflashExit("NumEDAB==0!!");
                 return 0;
             }
-            UInt32 eadc2    = 0;
+            UInt32 previousAddr = 0;
 
-            for (int j = 0; j < myNum; j++)
+            for (int j = 0; j < numEDAB; j++)
             {
                 int edabOffset      = (myBB_Offset + 28 + (j * 8));
                 UInt32 Addr         = (UInt32)BitConverter.ToInt32(romstream, edabOffset);
 
-                if (eadc2 == Addr)   // Skip same address.
+                if (previousAddr == Addr)   // Skip same address.
                 {
                     MessageBox.Show("MYBB Block address error, please check!!");
                     continue;
                 }
 
-                eadc2           = Addr;
+                previousAddr    = Addr;
                 UInt32 Len      = uint.MaxValue - Addr;
 
                 if (romSize < Len)
@@ -495,17 +495,17 @@ namespace CyvoNix.Source
                     continue;
                 }
 
-                UInt32 checkbits = romSize - 1 - Len;
-                Int32 reserveadd = BitConverter.ToInt32(romstream, (int)checkbits);
+                UInt32 blockOffset = romSize - 1 - Len;
+                Int32 reserveadd = BitConverter.ToInt32(romstream, (int)blockOffset);
                 UInt32 checklen  = (UInt32)BitConverter.ToInt32(romstream, edabOffset + 4);
 
                 for (UInt32 i2 = 0; i2 < checklen; i2++)
                 {
-                    allEDACSum += romstream[checkbits + i2];
+                    allEDABSum += romstream[blockOffset + i2];
                 }
             }
 
-            allSum              -= (uint)allEDACSum;
+            allSum              -= (uint)allEDABSum;
             return allSum;
         }
 

@@ -70,13 +70,12 @@ namespace CyvoNix.Source
 
         unsafe private bool Flash_ASL_Initial2End(bool success)
         {
-            UInt16 FSTA = 0x00000000;
             Reference.WMIAPI.WMIACPI_Fun66_Struct* ArgFun66 = (Reference.WMIAPI.WMIACPI_Fun66_Struct*)(ArgStruct + 1);
 
             (*ArgStruct).MainFunc = 102;
             (*ArgStruct).SubFunc = 1;
             (*ArgFun66).FSFN = 128;   // Initial2 and End
-            (*ArgFun66).FSTA = FSTA;
+            (*ArgFun66).FSTA = 0;
             *(gVar.payload) = 0xFF;
             if (success)
                 *(gVar.payload + 1) = 0x00;
@@ -102,8 +101,6 @@ namespace CyvoNix.Source
         unsafe public String Flash_ASL_Initial2_CheckErrorStr()
         {
             UInt16 SFBB = *((UInt16*)(gVar.payload + 12));
-            byte ICBB = *(gVar.payload);
-            byte FSTA = *(gVar.payload + 14);
 
             if (SFBB == 0x00000000)
                 return null;
@@ -120,13 +117,12 @@ namespace CyvoNix.Source
 
         unsafe private bool Flash_ASL_SecureFlash_Check()
         {
-            UInt16 FSTA = 0x00000002;
             Reference.WMIAPI.WMIACPI_Fun66_Struct* ArgFun66 = (Reference.WMIAPI.WMIACPI_Fun66_Struct*)(ArgStruct + 1);
 
             (*ArgStruct).MainFunc   = 102;
             (*ArgStruct).SubFunc    = 1;
             (*ArgFun66).FSFN        = 131;   // Secure Flash
-            (*ArgFun66).FSTA        = FSTA;
+            (*ArgFun66).FSTA        = 2;
             Reference.WMIAPI.WMIACPI_Set_WARG((byte*)ArgStruct, 256);
             Reference.WMIAPI.WMIACPI_Call_Method();
             Reference.WMIAPI.WMIACPI_Get_WARG((byte*)ArgStruct, 256);
@@ -143,17 +139,16 @@ namespace CyvoNix.Source
 
         unsafe private bool Flash_ASL_SecureFlash_Update(uint FADR, UInt16 FSIZ, byte* img)
         {
-            UInt16 FSTA = 0x0001;
             Reference.WMIAPI.WMIACPI_Fun66_Struct* ArgFun66 = (Reference.WMIAPI.WMIACPI_Fun66_Struct*)(ArgStruct + 1);
 
             (*ArgStruct).MainFunc = 102;
             (*ArgStruct).SubFunc = 1;
             (*ArgFun66).FSFN = 131;   // Secure Flash
-            (*ArgFun66).FSTA = FSTA;
+            (*ArgFun66).FSTA = 1;
             (*ArgFun66).FADR = FADR;
             (*ArgFun66).FSIZ = FSIZ;
             Reference.WMIAPI.WMIACPI_Set_WARG((byte*)ArgStruct, 256);
-            if ((FSIZ != 0) && (img) != null)
+            if ((FSIZ != 0) && (img != null))
                 Reference.WMIAPI.WMIACPI_Set_WPLD(img, FSIZ);
             Reference.WMIAPI.WMIACPI_Call_Method();
             Reference.WMIAPI.WMIACPI_Get_WARG((byte*)ArgStruct, 256);
@@ -347,7 +342,7 @@ namespace CyvoNix.Source
             #endregion
 
             #region "Read MyBB allocated memory"
-            Reference.Win32API.memcpy(gVar.Image_MyBBBuf + 28, (uint*)(LinearAddr + 28), (uint)((*gVar.ImgMyBB).NumEDAB * Marshal.SizeOf(typeof(CyvoNix.Reference.Struct.EDABStruct))));
+            Reference.Win32API.memcpy(gVar.Image_MyBBBuf + 28, LinearAddr + 28, (uint)((*gVar.ImgMyBB).NumEDAB * Marshal.SizeOf(typeof(CyvoNix.Reference.Struct.EDABStruct))));
             #endregion
 
             #region "Read MyBB Image Name"
@@ -428,11 +423,7 @@ namespace CyvoNix.Source
 
             for (i = 0; i < Len; ++i)
             {
-                byte tmp = img[i];
-
-                cksum += tmp;
-
-
+                cksum += img[i];
             }
 
             return cksum;
@@ -572,7 +563,7 @@ namespace CyvoNix.Source
             (*ArgFun66).FADR        = FADR;
             (*ArgFun66).FSIZ        = FSIZ;
             Reference.WMIAPI.WMIACPI_Set_WARG((byte*)ArgStruct, 256);
-            if ((FSIZ != 0) && ((img) != null))
+            if ((FSIZ != 0) && (img != null))
                 Reference.WMIAPI.WMIACPI_Set_WPLD(img, FSIZ);
             Reference.WMIAPI.WMIACPI_Call_Method();
             Reference.WMIAPI.WMIACPI_Get_WARG((byte*)ArgStruct, 256);
